@@ -370,9 +370,7 @@ namespace System.Net.ApiService{
                     bool bUseBrotli = false;
                     bool bUseZip = false;
                     bool bUseDeflate = false;
-                    // A default Span is empty. This code passes that empty span straight to
-                    // TryCompress without a buffer, so it always returns false and brotli is never
-                    // used.
+                    // The compressed bytes, when one of the encoders below is used.
                     Span<byte> data = new Span<byte>();
                     // Compression is only tried for 2xx replies built in memory, not for files,
                     // when it is turned on and the content type is in the list.
@@ -382,18 +380,20 @@ namespace System.Net.ApiService{
                         Compress is Allowed.
                         Check request for compression
                         */
-                        if((request.AcceptEncoding & RequestHeader.eEncoder.br)==(request.AcceptEncoding))
+                        if((request.AcceptEncoding & RequestHeader.eEncoder.br)==RequestHeader.eEncoder.br)
                         {
                             /*
                             Client Accepted Brotli Compression
                             Use Brotli
                             */
-                            if(BrotliEncoder.TryCompress(rqea.Response.Content, data, out int e))
+                            byte[] brotli = new byte[BrotliEncoder.GetMaxCompressedLength(rqea.Response.Content.Length)];
+                            if(BrotliEncoder.TryCompress(rqea.Response.Content, brotli, out int e))
                             {
+                                data = brotli.AsSpan(0, e);
                                 bUseBrotli = true;   
                             }
                         }
-                        else if((request.AcceptEncoding & RequestHeader.eEncoder.gzip)==(request.AcceptEncoding) )
+                        else if((request.AcceptEncoding & RequestHeader.eEncoder.gzip)==RequestHeader.eEncoder.gzip )
                         {
                             /*
                             Client Accepted Gzip Compression
@@ -412,7 +412,7 @@ namespace System.Net.ApiService{
                             }
                             bUseZip = true;
                         }
-                        else if((request.AcceptEncoding & RequestHeader.eEncoder.deflate)==(request.AcceptEncoding) )
+                        else if((request.AcceptEncoding & RequestHeader.eEncoder.deflate)==RequestHeader.eEncoder.deflate )
                         {
                             /*
                             Client Accepted Deflate Compression
@@ -458,8 +458,7 @@ namespace System.Net.ApiService{
                             header_lines.Add("Cache-Control: "+ rqea.Response.CacheControl?.ToString());
                         }
 
-                        // The brotli token written here is "bz", not the standard "br".
-                        if(bUseBrotli) header_lines.Add("Content-Encoding: bz");
+                        if(bUseBrotli) header_lines.Add("Content-Encoding: br");
                         else if(bUseZip) header_lines.Add("Content-Encoding: gzip");
                         else if(bUseDeflate) header_lines.Add("Content-Encoding: deflate");
                     }
@@ -472,8 +471,6 @@ namespace System.Net.ApiService{
                     str +="\r\n";
 
                    
-                    // The socket is never closed or disposed after the reply, even though
-                    // Connection: Close can be sent.
                     SendToBrowser(Encoding.ASCII.GetBytes(str), ref mySocket);
 
                     if(rqea.Response.FilePath != "" && rqea.Response.Code == 200)
@@ -504,6 +501,8 @@ namespace System.Net.ApiService{
                         }
                     }
 				}
+				// The reply ends with the connection, also when it carries no Content-Length.
+				mySocket.Close();
 			}
 		}
 

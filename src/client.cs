@@ -146,9 +146,8 @@ namespace System.Net.ApiService
             {
                 foreach (KeyValuePair<string,string> kpp in post)
                 {
-                    // Even the first pair is prefixed with '?', so a body with {a=1,b=2} becomes
-                    // "?a=1&b=2". A form parser on the server may then read the first key as "?a".
-                    postData += (postData == "" ? "?" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
+                    // The pairs are joined with '&', so {a=1,b=2} becomes "a=1&b=2".
+                    postData += (postData == "" ? "" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
                 }
             }
             // ASCII encoding is enough here because UrlEncode leaves only ASCII characters. Keys
@@ -160,9 +159,8 @@ namespace System.Net.ApiService
             // When post is null or empty, the request is still sent as a POST with a zero-length
             // body.
             request.ContentLength = byteArray.Length;
+            request.ContentType = "application/x-www-form-urlencoded";
 
-            // No Content-Type header is set for the body, so the server gets no form content type
-            // with it.
             Stream dataStream = request.GetRequestStream();
             dataStream.Write(byteArray, 0, byteArray.Length);
             // The body stream must be closed before GetResponse, or the request is not complete.
@@ -190,14 +188,13 @@ namespace System.Net.ApiService
             {
                 foreach (KeyValuePair<string,string> kpp in post)
                 {
-                    // Same body format as the generic overload: a leading '?' followed by
-                    // '&'-joined pairs.
-                    postData += (postData == "" ? "?" : "&") + UrlEncode(kpp.Key) + "=" + UrlEncode(kpp.Value);
+                    postData += (postData == "" ? "" : "&") + UrlEncode(kpp.Key) + "=" + UrlEncode(kpp.Value);
                 }
             }
             byte[] byteArray = System.Text.Encoding.ASCII.GetBytes(postData);
             request.Method = "POST";
             request.ContentLength = byteArray.Length;
+            request.ContentType = "application/x-www-form-urlencoded";
 
             Stream dataStream = request.GetRequestStream();
             dataStream.Write(byteArray, 0, byteArray.Length);
@@ -296,13 +293,13 @@ namespace System.Net.ApiService
             {
                 foreach (KeyValuePair<string,string> kpp in post)
                 {
-                    // The body is built the same way as in the JSON variants, with a leading '?'.
-                    postData += (postData == "" ? "?" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
+                    postData += (postData == "" ? "" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
                 }
             }
             byte[] byteArray = System.Text.Encoding.ASCII.GetBytes(postData);
             request.Method = "POST";
             request.ContentLength = byteArray.Length;
+            request.ContentType = "application/x-www-form-urlencoded";
 
             Stream dataStream = request.GetRequestStream();
             dataStream.Write(byteArray, 0, byteArray.Length);
@@ -400,13 +397,13 @@ namespace System.Net.ApiService
             {
                 foreach (KeyValuePair<string,string> kpp in post)
                 {
-                    // The body is built with a leading '?', like the other POST helpers.
-                    postData += (postData == "" ? "?" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
+                    postData += (postData == "" ? "" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
                 }
             }
             byte[] byteArray = System.Text.Encoding.ASCII.GetBytes(postData);
             request.Method = "POST";
             request.ContentLength = byteArray.Length;
+            request.ContentType = "application/x-www-form-urlencoded";
 
             Stream dataStream = request.GetRequestStream();
             dataStream.Write(byteArray, 0, byteArray.Length);
@@ -534,15 +531,15 @@ namespace System.Net.ApiService
         {
             // CreateHttp throws UriFormatException on an invalid URL and NotSupportedException on
             // a non-http(s) scheme.
-            WebRequest request = WebRequest.CreateHttp(url);
+            HttpWebRequest request = WebRequest.CreateHttp(url);
 
             // HttpWebRequest guards restricted headers such as User-Agent and Connection. Setting
             // them through Headers.Add may throw an ArgumentException instead of setting the
             // value.
             request.Headers.Add(HttpRequestHeader.UserAgent,DEFAULT_USER_AGENT);
-            // This only advertises brotli and gzip to the server. No AutomaticDecompression is set
-            // here, so a compressed reply would be read as raw bytes.
+            // Brotli and gzip are advertised, and a reply in either is decompressed on reading.
             request.Headers.Add(HttpRequestHeader.AcceptEncoding,"br, gzip");
+            request.AutomaticDecompression = DecompressionMethods.Brotli | DecompressionMethods.GZip;
             request.Headers.Add(HttpRequestHeader.Connection,"close");
             
             return request;
@@ -567,10 +564,11 @@ namespace System.Net.ApiService
             }
             // Url and the query are joined directly, so a Url that already has parameters would
             // end up with a second '?'.
-            WebRequest request = WebRequest.CreateHttp(url+u);
+            HttpWebRequest request = WebRequest.CreateHttp(url+u);
 
             request.Headers.Add(HttpRequestHeader.UserAgent,DEFAULT_USER_AGENT);
             request.Headers.Add(HttpRequestHeader.AcceptEncoding,"br, gzip");
+            request.AutomaticDecompression = DecompressionMethods.Brotli | DecompressionMethods.GZip;
             request.Headers.Add(HttpRequestHeader.Connection,"close");
             
             return request;
