@@ -261,17 +261,23 @@ namespace System.Net.ApiService{
                 }
 
 				if(mySocket.Connected)
+				try
 				{
                     /*
                     Receive the request and prepare the event data
                     */
 					byte[] rxBuffer = new byte[1024];
-					// Only one Receive call of at most 1024 bytes is made, so any longer request
-					// or body is cut off at that point.
-					int    rxBytes  = mySocket.Receive(rxBuffer,rxBuffer.Length,SocketFlags.None);
-                    // The whole buffer is decoded, not just rxBytes, so NUL characters fill the
-                    // rest of the string after a short request.
-                    string rxRawData = Encoding.ASCII.GetString(rxBuffer);
+					// Receive is called until the header block and the Content-Length bytes of
+					// body after it have arrived, or until the client closes its side.
+					MemoryStream rxData = new MemoryStream();
+					int    rxBytes;
+					do
+					{
+						rxBytes = mySocket.Receive(rxBuffer,rxBuffer.Length,SocketFlags.None);
+						rxData.Write(rxBuffer, 0, rxBytes);
+					}
+					while(rxBytes > 0 && !IsRequestComplete(rxData.GetBuffer().AsSpan(0, (int)rxData.Length)));
+                    string rxRawData = Encoding.ASCII.GetString(rxData.GetBuffer(), 0, (int)rxData.Length);
                     RequestHeader request = new RequestHeader(rxRawData);
                     Response response = new Response();
 
@@ -293,12 +299,20 @@ namespace System.Net.ApiService{
                     {
                         // Routes run first and the Request event second, so event handlers see and
                         // may overwrite what the routes produced.
-                        RequestAttr(rqea);
+                        try
+                        {
+                            RequestAttr(rqea);
 
-                        /*
-                        Call all event-based responses
-                        */
-                        OnRequest(rqea);
+                            /*
+                            Call all event-based responses
+                            */
+                            OnRequest(rqea);
+                        }
+                        catch(Exception)
+                        {
+                            // A handler that throws gets the 500 reply below.
+                            rqea.Response = null;
+                        }
                     }
 
                     /*
@@ -307,7 +321,8 @@ namespace System.Net.ApiService{
                     */
                     if(rqea.Response == null)
                     {
-                        // This is reached when a route or event handler set Response to null.
+                        // This is reached when a route or event handler set Response to null or
+                        // threw.
                         rqea.Response = new Response();
                         rqea.Response.Error(Response.eErrorCode.InternalServerError);
                     }
@@ -477,7 +492,7 @@ namespace System.Net.ApiService{
                     {
                         // Files are streamed in 1000-byte chunks. The BinaryReader is not
                         // disposed, only the underlying stream is closed.
-                        FileStream _filestream = new FileStream(rqea.Response.FilePath, FileMode.Open);
+                        FileStream _filestream = new FileStream(rqea.Response.FilePath, FileMode.Open, FileAccess.Read);
                         BinaryReader _binaryreader = new BinaryReader(_filestream);
 
                         while(_filestream.Position < _filestream.Length)
@@ -501,10 +516,28 @@ namespace System.Net.ApiService{
                         }
                     }
 				}
+				catch(Exception)
+				{
+					// A reset connection or a failed file read ends this request only.
+				}
 				// The reply ends with the connection, also when it carries no Content-Length.
 				mySocket.Close();
 			}
 		}
+
+        /// <summary>
+        /// Checks that the header block has ended and the body its Content-Length names follows
+        /// </summary>
+        /// <param name="data"></param>
+        /// <returns></returns>
+        private static bool IsRequestComplete(ReadOnlySpan<byte> data)
+        {
+            int end = data.IndexOf("\r\n\r\n"u8);
+            if (end < 0)
+                return false;
+            Match length = Regex.Match(Encoding.ASCII.GetString(data.Slice(0, end)), @"^Content-Length:\s*(\d+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            return data.Length >= end + 4 + (length.Success ? int.Parse(length.Groups[1].Value) : 0);
+        }
 
         /// <summary>
         /// Checks that a resolved file path lies within the www directory
@@ -543,9 +576,9 @@ namespace System.Net.ApiService{
         /// <param name="instance"></param>
         public void RegisterClass(object instance){
             Type t = instance.GetType();
-            // Only public static methods are scanned, so the instance only serves as the Invoke
-            // target and is ignored for static calls.
-            MethodInfo[] am = t.GetMethods(BindingFlags.Public | BindingFlags.Static);
+            // Public static and instance methods are scanned; the instance is the Invoke target of
+            // the instance methods and is ignored for static calls.
+            MethodInfo[] am = t.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
 
             // The class-level Route supplies a path prefix that is passed to every method route of
             // that class.

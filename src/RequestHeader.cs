@@ -26,7 +26,7 @@ namespace System.Net.ApiService
         /// Reads the request line and the Accept-Encoding header.
         /// An empty or unreadable request leaves Path null.
         /// </summary>
-        /// <param name="rawData">the request as received, NUL characters after its end</param>
+        /// <param name="rawData">the request as received; NUL characters after its end are dropped</param>
         public RequestHeader(string rawData)
         {
             string[] lines = rawData.TrimEnd('\0').Split('\n');

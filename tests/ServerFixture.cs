@@ -43,6 +43,8 @@ public class Misc
     }
     [Route("/json")] public static void Json(Response r) => r.FromString("{\"Name\":\"n\",\"Count\":2}", "application/json");
     [Route("/xml")] public static void Xml(Response r) => r.FromString("<item><name>n</name></item>", "application/xml");
+    [Route("/throws")] public static void Throws(Response r) => throw new InvalidOperationException();
+    [Route("/instance")] public string Instance(RequestHeader h) => "instance";
 }
 
 /// <summary>A server with the handlers above and a web folder holding a.txt, on a free loopback port</summary>
@@ -74,12 +76,12 @@ public class ServerFixture : IDisposable
     }
 
     /// <summary>Sends a request and reads the reply until the server closes the connection</summary>
-    public static (string Head, byte[] Body) Raw(int port, string path, string headers = "", string method = "GET")
+    public static (string Head, byte[] Body) Raw(int port, string path, string headers = "", string method = "GET", string body = "")
     {
         using TcpClient c = new TcpClient("127.0.0.1", port);
         c.ReceiveTimeout = 5000;
         NetworkStream s = c.GetStream();
-        s.Write(Encoding.ASCII.GetBytes(method + " " + path + " HTTP/1.1\r\nHost: test\r\n" + headers + "\r\n"));
+        s.Write(Encoding.ASCII.GetBytes(method + " " + path + " HTTP/1.1\r\nHost: test\r\n" + headers + "\r\n" + body));
         MemoryStream reply = new MemoryStream();
         s.CopyTo(reply);
         byte[] all = reply.ToArray();
@@ -87,10 +89,10 @@ public class ServerFixture : IDisposable
         return (Encoding.ASCII.GetString(all, 0, end), all[end..]);
     }
 
-    public (string Head, string Body) Get(string path, string headers = "", string method = "GET")
+    public (string Head, string Body) Get(string path, string headers = "", string method = "GET", string body = "")
     {
-        var (head, body) = Raw(Port, path, headers, method);
-        return (head, Encoding.UTF8.GetString(body));
+        var (head, reply) = Raw(Port, path, headers, method, body);
+        return (head, Encoding.UTF8.GetString(reply));
     }
 
     public void Dispose()

@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Net.ApiService;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 public class ServerTests : IClassFixture<ServerFixture>
@@ -28,6 +29,7 @@ public class ServerTests : IClassFixture<ServerFixture>
     [InlineData("/api/hrg/d", "hrg d")]
     [InlineData("/api/hg/yes", "{\"status\":\"ok\",\"code\":200,\"value\":1}")]
     [InlineData("/api/rg/e", "rg e")]
+    [InlineData("/instance", "instance")]
     [InlineData("/r", "")]
     [InlineData("/api/rg/e/f", "")]
     public void RoutesCallEachHandlerForm(string path, string body)
@@ -38,7 +40,7 @@ public class ServerTests : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void RequestEventRunsAfterRoutesAndNullGives500()
+    public void RequestEventRunsAfterRoutesAndFailuresGive500()
     {
         EventHandler<RequestEventArgs> handler = (sender, e) =>
         {
@@ -55,6 +57,12 @@ public class ServerTests : IClassFixture<ServerFixture>
         {
             Assert.Equal("replaced", _f.Get("/api/r").Body);
             Assert.StartsWith("HTTP/1.1 500 Internal Server Error\r\n", _f.Get("/null").Head);
+            Assert.StartsWith("HTTP/1.1 500 Internal Server Error\r\n", _f.Get("/throws").Head);
+            // A client that resets its connection ends only its own request.
+            TcpClient reset = new TcpClient("127.0.0.1", _f.Port);
+            Thread.Sleep(200);
+            reset.Client.Close(0);
+            Assert.Equal("replaced", _f.Get("/api/r").Body);
         }
         finally
         {
@@ -68,6 +76,8 @@ public class ServerTests : IClassFixture<ServerFixture>
         Assert.StartsWith("HTTP/1.1 405 Method Not Allowed\r\n", _f.Get("/api/r", method: "PUT").Head);
         Assert.Equal("", _f.Get("/post-only").Body);
         Assert.Equal("posted", _f.Get("/post-only", method: "POST").Body);
+        // A body longer than one read is received whole before the reply.
+        Assert.Equal("posted", _f.Get("/post-only", "Content-Length: 3000\r\n", "POST", new string('a', 3000)).Body);
     }
 
     [Fact]
@@ -94,6 +104,8 @@ public class ServerTests : IClassFixture<ServerFixture>
             Assert.Equal(plain, new StreamReader(input).ReadToEnd());
         }
         Assert.Equal(plain, _f.Get("/api/h-str").Body);
+        // Headers after the first 1024 bytes are read too.
+        Assert.Contains("Content-Encoding: gzip\r\n", _f.Get("/api/h-str", "Cookie: " + new string('a', 1500) + "\r\nAccept-Encoding: gzip\r\n").Head);
         _f.Server.Compression = false;
         try
         {
