@@ -26,10 +26,10 @@ namespace System.Net.ApiService
         /// Reads the request line and the Accept-Encoding header.
         /// An empty or unreadable request leaves Path null.
         /// </summary>
-        /// <param name="rawData">the request as received; NUL characters after its end are dropped</param>
+        /// <param name="rawData">the request as received</param>
         public RequestHeader(string rawData)
         {
-            string[] lines = rawData.TrimEnd('\0').Split('\n');
+            string[] lines = rawData.Split('\n');
             string[] requestLine = lines[0].Trim().Split(' ');
             if (requestLine.Length < 2 || !Enum.TryParse(requestLine[0], out _method) || !Enum.IsDefined(_method))
             {
