@@ -215,15 +215,13 @@ namespace System.Net.ApiService{
         /// <returns></returns>
 		public bool SendToBrowser(byte[] bSendData,ref Socket mySocket)
 		{
-			int numBytes = 0;
-
 			try
 			{
 				if(mySocket.Connected)
 				{
 					// A single Send call is made. It returns true if at least one byte was
 					// accepted and false on any exception or when the socket is not connected.
-					if((numBytes=mySocket.Send(bSendData,bSendData.Length,SocketFlags.None))>0)
+					if(mySocket.Send(bSendData,bSendData.Length,SocketFlags.None)>0)
 						return true;
 
 				}
@@ -592,8 +590,7 @@ namespace System.Net.ApiService{
 
             foreach(MethodInfo m in am)
             {
-                var as_r = m.GetCustomAttributes<Route>().ToArray();
-                foreach(Route r in as_r)
+                foreach(Route r in m.GetCustomAttributes<Route>())
                 {
                     // A method with several Route attributes is registered once for each
                     // attribute.
@@ -620,8 +617,7 @@ namespace System.Net.ApiService{
             MethodInfo[] am = t.GetMethods(BindingFlags.Public | BindingFlags.Static);
             foreach(MethodInfo m in am)
             {
-                var as_r = m.GetCustomAttributes<Route>().ToArray();
-                foreach(Route r in as_r)
+                foreach(Route r in m.GetCustomAttributes<Route>())
                 {
                     _routes.Add(new RouteElements(t, m, r, path));
 
@@ -705,7 +701,7 @@ namespace System.Net.ApiService{
                         }
                         else if (r.Function.ReturnType == typeof(object))
                         {
-                            object resp = (object)r.Function.Invoke(r.Instance, new object[]{req});
+                            object resp = r.Function.Invoke(r.Instance, new object[]{req});
                             e.Response.FromObject(resp);
                         }
                     }
@@ -751,7 +747,7 @@ namespace System.Net.ApiService{
                         }
                         else if (r.Function.ReturnType == typeof(object))
                         {
-                            object resp = (object)r.Function.Invoke(r.Instance, new object[]{req, r.Pattern.Match(req.Path)});
+                            object resp = r.Function.Invoke(r.Instance, new object[]{req, r.Pattern.Match(req.Path)});
                             e.Response.FromObject(resp);
                         }
                     }
@@ -795,7 +791,7 @@ namespace System.Net.ApiService{
                         }
                         else if (r.Function.ReturnType == typeof(object))
                         {
-                            object resp = (object)r.Function.Invoke(r.Instance, new object[]{req, r.Pattern.Match(req.Path).Groups});
+                            object resp = r.Function.Invoke(r.Instance, new object[]{req, r.Pattern.Match(req.Path).Groups});
                             e.Response.FromObject(resp);
                         }
                     }
