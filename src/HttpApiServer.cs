@@ -381,7 +381,7 @@ namespace System.Net.ApiService{
                     check compress allowed
                     */
                     bool bUseBrotli = false;
-                    bool bUseZip = false;
+                    bool bUseGzip = false;
                     bool bUseDeflate = false;
                     // The compressed bytes, when one of the encoders below is used.
                     Span<byte> data = new Span<byte>();
@@ -400,9 +400,9 @@ namespace System.Net.ApiService{
                             Use Brotli
                             */
                             byte[] brotli = new byte[BrotliEncoder.GetMaxCompressedLength(rqea.Response.Content.Length)];
-                            if(BrotliEncoder.TryCompress(rqea.Response.Content, brotli, out int e))
+                            if(BrotliEncoder.TryCompress(rqea.Response.Content, brotli, out int written))
                             {
-                                data = brotli.AsSpan(0, e);
+                                data = brotli.AsSpan(0, written);
                                 bUseBrotli = true;   
                             }
                         }
@@ -423,7 +423,7 @@ namespace System.Net.ApiService{
 
                                 data = msi.ToArray();
                             }
-                            bUseZip = true;
+                            bUseGzip = true;
                         }
                         else if((request.AcceptEncoding & RequestHeader.eEncoder.deflate)==RequestHeader.eEncoder.deflate )
                         {
@@ -456,7 +456,7 @@ namespace System.Net.ApiService{
                     {
                         // When compressed, the length is the size of the compressed bytes, not the
                         // original content.
-                        if(bUseBrotli || bUseZip || bUseDeflate)
+                        if(bUseBrotli || bUseGzip || bUseDeflate)
                             header_lines.Add("Content-Length: "+data.Length);
                         else
                             header_lines.Add("Content-Length: "+rqea.Response.Length);
@@ -472,39 +472,39 @@ namespace System.Net.ApiService{
                         }
 
                         if(bUseBrotli) header_lines.Add("Content-Encoding: br");
-                        else if(bUseZip) header_lines.Add("Content-Encoding: gzip");
+                        else if(bUseGzip) header_lines.Add("Content-Encoding: gzip");
                         else if(bUseDeflate) header_lines.Add("Content-Encoding: deflate");
                     }
 
-                    string str = "";
+                    string header = "";
                     foreach(string line in header_lines)
-                        str += line + "\r\n";
+                        header += line + "\r\n";
                     // The blank line ends the header block. Body bytes follow directly on the same
                     // socket.
-                    str +="\r\n";
+                    header +="\r\n";
 
                    
-                    SendToBrowser(Encoding.ASCII.GetBytes(str), ref mySocket);
+                    SendToBrowser(Encoding.ASCII.GetBytes(header), ref mySocket);
 
                     if(rqea.Response.FilePath != "" && rqea.Response.Code == 200)
                     {
                         // Files are streamed in 1000-byte chunks. The BinaryReader is not
                         // disposed, only the underlying stream is closed.
-                        FileStream _filestream = new FileStream(rqea.Response.FilePath, FileMode.Open, FileAccess.Read);
-                        BinaryReader _binaryreader = new BinaryReader(_filestream);
+                        FileStream fileStream = new FileStream(rqea.Response.FilePath, FileMode.Open, FileAccess.Read);
+                        BinaryReader binaryReader = new BinaryReader(fileStream);
 
-                        while(_filestream.Position < _filestream.Length)
+                        while(fileStream.Position < fileStream.Length)
                         {
                             /* read file (without compress because this is not supported for files) */
-                            byte[] buffer = _binaryreader.ReadBytes(1000);
+                            byte[] buffer = binaryReader.ReadBytes(1000);
                             this.SendToBrowser(buffer,ref mySocket);
 
                         }
-                        _filestream.Close();
+                        fileStream.Close();
                     }
                     else
                     {
-                        if(bUseBrotli || bUseZip || bUseDeflate)
+                        if(bUseBrotli || bUseGzip || bUseDeflate)
                         {
                             SendToBrowser(data.ToArray(), ref mySocket);
                         }
@@ -576,7 +576,7 @@ namespace System.Net.ApiService{
             Type t = instance.GetType();
             // Public static and instance methods are scanned; the instance is the Invoke target of
             // the instance methods and is ignored for static calls.
-            MethodInfo[] am = t.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
+            MethodInfo[] methods = t.GetMethods(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance);
 
             // The class-level Route supplies a path prefix that is passed to every method route of
             // that class.
@@ -588,7 +588,7 @@ namespace System.Net.ApiService{
                 path = route_class.Path;
             }
 
-            foreach(MethodInfo m in am)
+            foreach(MethodInfo m in methods)
             {
                 foreach(Route r in m.GetCustomAttributes<Route>())
                 {
@@ -614,8 +614,8 @@ namespace System.Net.ApiService{
                 path = route_class.Path;
             }
 
-            MethodInfo[] am = t.GetMethods(BindingFlags.Public | BindingFlags.Static);
-            foreach(MethodInfo m in am)
+            MethodInfo[] methods = t.GetMethods(BindingFlags.Public | BindingFlags.Static);
+            foreach(MethodInfo m in methods)
             {
                 foreach(Route r in m.GetCustomAttributes<Route>())
                 {

@@ -446,10 +446,10 @@ namespace System.Net.ApiService
             // FromBase64String throw a FormatException. Only the last Post_Object overload trims
             // it.
             byte[] data = Convert.FromBase64String(response);
-            MemoryStream mrem = new MemoryStream(data);
+            MemoryStream stream = new MemoryStream(data);
             // The bytes go straight to Serializer.DeserializeObject with no check on what type the
             // payload describes.
-            return Serializer.DeserializeObject<T>(mrem);
+            return Serializer.DeserializeObject<T>(stream);
         }
         /// <summary>
         ///  Request Serialize-Object from the given Url with GET and return as the given object T
@@ -465,8 +465,8 @@ namespace System.Net.ApiService
         {
             string response =  Get_String(Url, query);
             byte[] data = Convert.FromBase64String(response);
-            MemoryStream mrem = new MemoryStream(data);
-            return Serializer.DeserializeObject<T>(mrem);
+            MemoryStream stream = new MemoryStream(data);
+            return Serializer.DeserializeObject<T>(stream);
         }
         /// <summary>
         /// Request Serialize-Object from the given Url with POST and return as the given object T
@@ -483,8 +483,8 @@ namespace System.Net.ApiService
             // The body is decoded without trimming, as in Get_Object.
             string response =  Post_String(Url, post);
             byte[] data = Convert.FromBase64String(response);
-            MemoryStream mrem = new MemoryStream(data);
-            return Serializer.DeserializeObject<T>(mrem);
+            MemoryStream stream = new MemoryStream(data);
+            return Serializer.DeserializeObject<T>(stream);
         }
         /// <summary>
         /// Request Serialize-Object from the given Url with POST and return as the given object T
@@ -504,8 +504,8 @@ namespace System.Net.ApiService
             // Trim removes surrounding whitespace or a trailing newline, which base64 decoding
             // would reject.
             byte[] data = Convert.FromBase64String(response.Trim());
-            MemoryStream mrem = new MemoryStream(data);
-            return Serializer.DeserializeObject<T>(mrem);
+            MemoryStream stream = new MemoryStream(data);
+            return Serializer.DeserializeObject<T>(stream);
         }
 
 
@@ -554,17 +554,17 @@ namespace System.Net.ApiService
         {
             // Query pairs are appended in the dictionary's enumeration order. For {q="a b", n="1"}
             // this gives "?q=a+b&n=1".
-            string u = "";
+            string queryString = "";
             if (query != null && query.Count > 0)
             {
                 foreach (KeyValuePair<string,string> kpp in query)
                 {
-                    u += (u == "" ? "?" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
+                    queryString += (queryString == "" ? "?" : "&") + UrlEncode(kpp.Key) + "=" +  UrlEncode(kpp.Value);
                 }
             }
             // Url and the query are joined directly, so a Url that already has parameters would
             // end up with a second '?'.
-            HttpWebRequest request = WebRequest.CreateHttp(url+u);
+            HttpWebRequest request = WebRequest.CreateHttp(url+queryString);
 
             request.Headers.Add(HttpRequestHeader.UserAgent,DEFAULT_USER_AGENT);
             request.Headers.Add(HttpRequestHeader.AcceptEncoding,"br, gzip");
