@@ -3,7 +3,7 @@ using System;
 namespace System.Net.ApiService
 {
     /// <summary>
-    /// Marks a static handler method with the path (a regex) it answers.
+    /// Marks a handler method with the path (a regex) it answers.
     /// On a class it gives the path prefix of all routes of that class.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = true)]
